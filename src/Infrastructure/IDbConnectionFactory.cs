@@ -1,0 +1,9 @@
+using System.Data;
+
+namespace MktProApi.Infrastructure
+{
+    public interface IDbConnectionFactory
+    {
+        IDbConnection CreateConnection();
+    }
+}
