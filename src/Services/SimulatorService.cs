@@ -1,4 +1,5 @@
 using MktProApi.Models;
+using MktProApi.Services.Interfaces;
 
 namespace MktProApi.Services
 {
@@ -13,8 +14,9 @@ namespace MktProApi.Services
         {
             var candles = new List<Candle>();
 
-            DateTime now = DateTime.Now;
-            DateTime tradingDay = now.Date.AddDays(-1);
+            // The current time of day, on the day before today.
+            DateTime now = DateTime.Now.AddDays(-1);
+            DateTime tradingDay = now.Date;
             DateTime marketClose = tradingDay.AddHours(15).AddMinutes(30);
 
             // Before 09:15 today's time this returns an empty list.
