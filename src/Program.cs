@@ -15,7 +15,15 @@ builder.Services.Configure<FivePaisaConfig>(builder.Configuration.GetSection("Fi
 
 // FivePaisaService keeps its access token and HttpClient between requests, so it and what it
 // depends on live as long as the program.
-builder.Services.AddSingleton<IDbConnectionFactory, DbConnectionFactory>();
+if (builder.Configuration["Database"] == "MariaDb")
+{
+    // The SQL Server stand-in (stubs/sqlserver).
+    builder.Services.AddSingleton<IDbConnectionFactory, MariaDbConnectionFactory>();
+}
+else
+{
+    builder.Services.AddSingleton<IDbConnectionFactory, DbConnectionFactory>();
+}
 builder.Services.AddSingleton<IOrderRepository, OrderRepository>();
 builder.Services.AddSingleton<IFivePaisaService, FivePaisaService>();
 builder.Services.AddScoped<IOrderService, OrderService>();

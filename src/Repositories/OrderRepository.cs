@@ -43,8 +43,8 @@ from tbl_OrderRequest o inner join tbl_OrderResponse r on o.RemoteOrderID = r.Re
                 return null;
 
             // Convert.ToInt32 and Convert.ToDecimal throw on a DBNull column, so a null Qty,
-            // DisQty, Price, StopLossPrice or ScripCode makes this call fail rather than return
-            // zero.
+            // DisQty, Price or ScripCode makes this call fail rather than return zero; a null
+            // StopLossPrice is read as null.
             return new OrderDto
             {
                 ExchOrderID = Convert.ToString(reader["ExchOrderID"]),
@@ -54,7 +54,7 @@ from tbl_OrderRequest o inner join tbl_OrderResponse r on o.RemoteOrderID = r.Re
                 Quantity = Convert.ToInt32(reader["Qty"]),
                 DisQty = Convert.ToInt32(reader["DisQty"]),
                 Price = Convert.ToDecimal(reader["Price"]),
-                StopLossPrice = Convert.ToDecimal(reader["StopLossPrice"]),
+                StopLossPrice = reader["StopLossPrice"] == DBNull.Value ? null : Convert.ToDecimal(reader["StopLossPrice"]),
                 OrderMode = Convert.ToString(reader["OrderMode"]),
                 OrderStatus = Convert.ToString(reader["Status"])
             };
@@ -225,7 +225,7 @@ from tbl_OrderRequest o inner join tbl_OrderResponse r on o.RemoteOrderID = r.Re
                     Status = 0,
                     RMSResponseCode = 0,
                     Message = "Demo order accepted",
-                    Time = DateTime.UtcNow.ToString(),
+                    Time = "/Date(" + DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + ")/",
                     OrderMode = "DEMO"
                 }
             };
@@ -320,8 +320,7 @@ from tbl_OrderRequest o inner join tbl_OrderResponse r on o.RemoteOrderID = r.Re
         }
 
         /// <summary>
-        /// Unlike the modify demo, this generates new broker and exchange IDs rather than echoing
-        /// the order's own.
+        /// Like the modify demo, this echoes the order's own broker and exchange IDs.
         /// </summary>
         public OrderResponse<CancelOrderResponse> CreateDemoOrderCancelResponse(CancelOrderDto dto)
         {
@@ -332,16 +331,16 @@ from tbl_OrderRequest o inner join tbl_OrderResponse r on o.RemoteOrderID = r.Re
                 body = new CancelOrderResponse
                 {
 
-                    BrokerOrderID = -Math.Abs(Guid.NewGuid().GetHashCode()),
-                    ExchOrderID = "DM" + Guid.NewGuid().ToString(),
+                    BrokerOrderID = dto.BrokerOrderID,
+                    ExchOrderID = dto.ExchOrderID,
                     RemoteOrderID = dto.RemoteOrderID,
                     ClientCode = dto.ClientCode ,
                     Exch = 'N',
                     ExchType = 'D',
                     ScripCode = dto.ScripCode,
-                    Status = "Open",
+                    Status = "Cancelled",
                     RMSResponseCode = 0,
-                    Message = "Demo order modified",
+                    Message = "Demo order cancelled",
                     Time = DateTime.UtcNow,
                     OrderMode = "DEMO"
                 }
