@@ -15,6 +15,10 @@ namespace  MktProApi.Models
         public string UserId { get; set; }
         public string Password { get; set; }
         public string UserKey { get; set; }
+        /// <summary>
+        /// The broker API's address, such as https://openapi.5paisa.com.
+        /// </summary>
+        public string ApiUrl { get; set; }
     }
 
 }

@@ -23,10 +23,11 @@ namespace MktProApi.Services
         private const string TokenFileName = "token.json";
         private readonly string _connectionString;
         private readonly IOrderRepository _orderRepo;
-        private string _root = "https://Openapi.5paisa.com/VendorsAPI/Service1.svc/";
+        private readonly string _root;
         public FivePaisaService(IOptions<FivePaisaConfig> config, IConfiguration configuration, IOrderRepository orderRepository)
         {
             _config = config.Value;
+            _root = _config.ApiUrl + "/VendorsAPI/Service1.svc/";
             // One HttpClient per service instance, reused for every broker call; it has no base
             // address, so each method builds an absolute URL.
             _httpClient = new HttpClient();
@@ -100,7 +101,7 @@ namespace MktProApi.Services
             var exchangeType = "C"; // Cash segment
 
             // Construct the final URL
-            var url = $"https://openapi.5paisa.com/V2/historical/{exchangeCode}/{exchangeType}/{scriptCode}/{timeframe}?from={fromDate}&end={toDate}";
+            var url = $"{_config.ApiUrl}/V2/historical/{exchangeCode}/{exchangeType}/{scriptCode}/{timeframe}?from={fromDate}&end={toDate}";
 
             // Setup auth header
             var request = new HttpRequestMessage(HttpMethod.Get, url);
@@ -122,10 +123,7 @@ namespace MktProApi.Services
             if (string.IsNullOrEmpty(_accessToken))
                 throw new Exception("Access Token is missing. Please login first.");
 
-            // _root already ends in '/', so this joins into ".../Service1.svc//V1/MarketFeed" with
-            // a double slash; GetOAuthLogin and DownloadScripMasterCsv append without a leading
-            // slash.
-            var url = _root + "/V1/MarketFeed";
+            var url = _root + "V1/MarketFeed";
 
             var jsonPayload = new
             {
@@ -141,9 +139,7 @@ namespace MktProApi.Services
             var json = JsonConvert.SerializeObject(jsonPayload);
             var httpRequest = new HttpRequestMessage(HttpMethod.Post, url);
             httpRequest.Headers.Add("Authorization", "bearer " + _accessToken);
-            // No media type is given, so StringContent defaults to text/plain, unlike
-            // PlaceOrderAsync, which sets application/json.
-            httpRequest.Content = new StringContent(json);
+            httpRequest.Content = new StringContent(json, null, "application/json");
             var response = await _httpClient.SendAsync(httpRequest);
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsStringAsync();
@@ -157,7 +153,7 @@ namespace MktProApi.Services
             if (string.IsNullOrEmpty(_accessToken))
                 throw new Exception("Access Token is missing. Please login first.");
 
-            var finalUrl = _root + "/V1/PlaceOrderRequest";
+            var finalUrl = _root + "V1/PlaceOrderRequest";
 
             var request = new HttpRequestMessage(HttpMethod.Post, finalUrl);
             request.Headers.Add("Authorization", "bearer " + _accessToken);
@@ -217,7 +213,7 @@ namespace MktProApi.Services
             if (string.IsNullOrEmpty(_accessToken))
                 throw new Exception("Access Token is missing. Please login first.");
 
-            var finalUrl = _root + "/V1/ModifyOrderRequest";
+            var finalUrl = _root + "V1/ModifyOrderRequest";
 
             // Serialize the request payload
         var dataStringSession = JsonConvert.SerializeObject(new
@@ -248,7 +244,7 @@ namespace MktProApi.Services
         await _orderRepo.InsertOrderActionAsync(orderAction);
             var request = new HttpRequestMessage(HttpMethod.Post, finalUrl);
         request.Headers.Add("Authorization", "bearer " + _accessToken);
-        request.Content = new StringContent(dataStringSession);
+        request.Content = new StringContent(dataStringSession, null, "application/json");
 
         var response = await _httpClient.SendAsync(request);
         response.EnsureSuccessStatusCode();
@@ -265,7 +261,7 @@ namespace MktProApi.Services
             if (string.IsNullOrEmpty(_accessToken))
                 throw new Exception("Access Token is missing. Please login first.");
 
-            var finalUrl = _root + "/V1/CancelOrderRequest";
+            var finalUrl = _root + "V1/CancelOrderRequest";
 
             var request = new HttpRequestMessage(HttpMethod.Post, finalUrl);
             request.Headers.Add("Authorization", "bearer " + _accessToken);
@@ -301,7 +297,7 @@ namespace MktProApi.Services
 
 
 
-            request.Content = new StringContent(dataStringSession);
+            request.Content = new StringContent(dataStringSession, null, "application/json");
 
             var response = await _httpClient.SendAsync(request);
             response.EnsureSuccessStatusCode();

@@ -84,12 +84,8 @@ namespace MktProApi.Services
 
             // The modification request is recorded before any response is built.
             await _orderRepo.ModifyOrderRequestAsync(dto);
-            OrderResponse<ModificationOrderResponse> apiResponse = null;
-            // Only non-"LIVE" modes build a response here.
-            if (dto.OrderMode != "LIVE")
-            {
-                apiResponse = _orderRepo.CreateDemoOrderModificationResponse(dto);
-            }
+            OrderResponse<ModificationOrderResponse> apiResponse = dto.OrderMode == "LIVE" ? await _exchangeClient.ModifyOrderAsync(dto) : _orderRepo.CreateDemoOrderModificationResponse(dto);
+            apiResponse.body.OrderMode = dto.OrderMode;
             await _orderRepo.ModifyOrderResponseAsync(apiResponse.body);
 
             return new OrderResult
@@ -115,12 +111,8 @@ namespace MktProApi.Services
             // in.
             dto.RemoteOrderID = Guid.NewGuid().ToString("N");
             await _orderRepo.CancelOrderRequestAsync(dto);
-            OrderResponse<CancelOrderResponse> apiResponse = null;
-            // Only non-"LIVE" modes build a response here.
-            if (dto.OrderMode != "LIVE")
-            {
-                apiResponse = _orderRepo.CreateDemoOrderCancelResponse(dto);
-            }
+            OrderResponse<CancelOrderResponse> apiResponse = dto.OrderMode == "LIVE" ? await _exchangeClient.CancelOrderAsync(dto) : _orderRepo.CreateDemoOrderCancelResponse(dto);
+            apiResponse.body.OrderMode = dto.OrderMode;
             await _orderRepo.CancelOrderResponseAsync(apiResponse.body);
             return new OrderResult
             {
