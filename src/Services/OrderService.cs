@@ -56,7 +56,7 @@ namespace MktProApi.Services
                 Status = apiResponse.body.Status == 0 ? "Success" : "Failed",
                 Message = apiResponse.body.Message,
                 ResponseTime = DataHelper.ParseCustomDate(apiResponse.body.Time),
-                IsSuccess = true,
+                IsSuccess = apiResponse.body.Status == 0,
                 OrderMode = apiResponse.body.OrderMode
             };
         }
