@@ -11,13 +11,13 @@ namespace MktProApi.Controllers
     public class FivePaisaController : ControllerBase
     {
         private readonly IFivePaisaService _service;
-        private readonly ICandleDataService _cndservice;
+        private readonly ICandleDataService _candleDataService;
         private readonly IOrderService _orderService;
 
-        public FivePaisaController(IFivePaisaService service, ICandleDataService cndservice, IOrderService orderservice)
+        public FivePaisaController(IFivePaisaService service, ICandleDataService candleDataService, IOrderService orderservice)
         {
             _service = service;
-            _cndservice = cndservice;
+            _candleDataService = candleDataService;
             _orderService = orderservice;
         }
 
@@ -77,7 +77,7 @@ namespace MktProApi.Controllers
            [FromQuery] string fromDate,
            [FromQuery] string toDate)
         {
-            await _cndservice.ImportCandlesDataAsync(scriptCode, exchange);
+            await _candleDataService.ImportCandlesDataAsync(scriptCode, exchange);
             return Ok("Import started");
         }
 

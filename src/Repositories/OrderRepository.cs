@@ -285,13 +285,13 @@ from tbl_OrderRequest o inner join tbl_OrderResponse r on o.RemoteOrderID = r.Re
         /// Only OrderMode and ExchOrderID reach the procedure; the other response fields are not
         /// stored.
         /// </summary>
-        public async Task<bool> ModifyOrderResponseAsync(ModificationOrderResponse dto)
+        public async Task<bool> ModifyOrderResponseAsync(ModificationOrderResponse resp)
         {
             using var conn = _db.CreateConnection();
             var p = new DynamicParameters();
 
-            p.Add("@OrderMode", dto.OrderMode);
-            p.Add("@ExchOrderID", dto.ExchOrderID);
+            p.Add("@OrderMode", resp.OrderMode);
+            p.Add("@ExchOrderID", resp.ExchOrderID);
 
 
             await conn.ExecuteAsync("pr_ModifyOrder_Response" , p, commandType: CommandType.StoredProcedure);
@@ -350,13 +350,13 @@ from tbl_OrderRequest o inner join tbl_OrderResponse r on o.RemoteOrderID = r.Re
         /// <summary>
         /// Like the modify response, only OrderMode and ExchOrderID are passed to the procedure.
         /// </summary>
-        public async Task<bool> CancelOrderResponseAsync(CancelOrderResponse dto)
+        public async Task<bool> CancelOrderResponseAsync(CancelOrderResponse resp)
         {
             using var conn = _db.CreateConnection();
             var p = new DynamicParameters();
 
-            p.Add("@OrderMode", dto.OrderMode);
-            p.Add("@ExchOrderID", dto.ExchOrderID);
+            p.Add("@OrderMode", resp.OrderMode);
+            p.Add("@ExchOrderID", resp.ExchOrderID);
 
 
             await conn.ExecuteAsync("pr_CancelOrder_Response", p, commandType: CommandType.StoredProcedure);

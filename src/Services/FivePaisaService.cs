@@ -159,7 +159,7 @@ namespace MktProApi.Services
             request.Headers.Add("Authorization", "bearer " + _accessToken);
 
             // Serialize request payload
-            var dataStringSession = JsonConvert.SerializeObject(new
+            var payloadJson = JsonConvert.SerializeObject(new
             {
                 head = new { Key = _config.APIKey },
                 body = new
@@ -186,7 +186,7 @@ namespace MktProApi.Services
                 RemoteOrderID = order.RemoteOrderID,
                 OrderMode = order.OrderMode,
                 RequestedBy = "ALGO",
-                RequestPayload = dataStringSession
+                RequestPayload = payloadJson
             };
             // The action is recorded before the broker call, so a logged PLACE row does not prove
             // the broker received or accepted the order; a send or status failure still leaves the
@@ -194,7 +194,7 @@ namespace MktProApi.Services
             await _orderRepo.InsertOrderActionAsync(orderAction);
 
             // Set content to send
-            request.Content = new StringContent(dataStringSession, null, "application/json");
+            request.Content = new StringContent(payloadJson, null, "application/json");
 
             // Send request
             var response = await _httpClient.SendAsync(request);
@@ -216,7 +216,7 @@ namespace MktProApi.Services
             var finalUrl = _root + "V1/ModifyOrderRequest";
 
             // Serialize the request payload
-        var dataStringSession = JsonConvert.SerializeObject(new
+        var payloadJson = JsonConvert.SerializeObject(new
         {
             head = new { Key = _config.APIKey },
             body = new
@@ -236,7 +236,7 @@ namespace MktProApi.Services
             RemoteOrderID = order.RemoteOrderID,
             OrderMode = order.OrderMode,
             RequestedBy = "ALGO",
-            RequestPayload = dataStringSession
+            RequestPayload = payloadJson
         };
 
         // Logged before sending, the same as placement: a failed HTTP call still leaves a MODIFY
@@ -244,7 +244,7 @@ namespace MktProApi.Services
         await _orderRepo.InsertOrderActionAsync(orderAction);
             var request = new HttpRequestMessage(HttpMethod.Post, finalUrl);
         request.Headers.Add("Authorization", "bearer " + _accessToken);
-        request.Content = new StringContent(dataStringSession, null, "application/json");
+        request.Content = new StringContent(payloadJson, null, "application/json");
 
         var response = await _httpClient.SendAsync(request);
         response.EnsureSuccessStatusCode();
@@ -267,7 +267,7 @@ namespace MktProApi.Services
             request.Headers.Add("Authorization", "bearer " + _accessToken);
 
             // Serialize request payload
-            var dataStringSession = JsonConvert.SerializeObject(new
+            var payloadJson = JsonConvert.SerializeObject(new
             {
                 head = new { Key = _config.APIKey },
                 body = new
@@ -288,7 +288,7 @@ namespace MktProApi.Services
                 RemoteOrderID = order.RemoteOrderID,
                 OrderMode = order.OrderMode,
                 RequestedBy = "ALGO",
-                RequestPayload = dataStringSession
+                RequestPayload = payloadJson
             };
 
             // Recorded before the request is sent, so a CANCEL row exists even when the broker
@@ -297,7 +297,7 @@ namespace MktProApi.Services
 
 
 
-            request.Content = new StringContent(dataStringSession, null, "application/json");
+            request.Content = new StringContent(payloadJson, null, "application/json");
 
             var response = await _httpClient.SendAsync(request);
             response.EnsureSuccessStatusCode();

@@ -76,9 +76,9 @@ namespace MktProApi.Services
         {
             // The exchange order id comes from the stored order, so validation checks the stored
             // value and not the caller's.
-            OrderDto dto2 = await _orderRepo.GetOrderExchOrderDetailsAsync(dto.RemoteOrderID);
+            OrderDto storedOrder = await _orderRepo.GetOrderExchOrderDetailsAsync(dto.RemoteOrderID);
 
-            dto.ExchOrderID = dto2.ExchOrderID;
+            dto.ExchOrderID = storedOrder.ExchOrderID;
 
             ValidateModifyOrder(dto);
 

@@ -37,10 +37,10 @@ namespace MktProApi.Services
                 double volatility = basePrice * 0.0005; // ~0.05%
 
                 double open = basePrice;
-                double close = basePrice + productNormalDistribution() * volatility;
+                double close = basePrice + NextStandardNormal() * volatility;
 
-                double high = Math.Max(open, close) + Math.Abs(productNormalDistribution()) * volatility * 0.5;
-                double low = Math.Min(open, close) - Math.Abs(productNormalDistribution()) * volatility * 0.5;
+                double high = Math.Max(open, close) + Math.Abs(NextStandardNormal()) * volatility * 0.5;
+                double low = Math.Min(open, close) - Math.Abs(NextStandardNormal()) * volatility * 0.5;
 
                 // High is at least max(open, close) and low at most min(open, close), so this swap
                 // never runs.
@@ -73,7 +73,7 @@ namespace MktProApi.Services
         /// <summary>
         /// Box-Muller transform; returns one standard normal value.
         /// </summary>
-        private double productNormalDistribution()
+        private double NextStandardNormal()
         {
             // Subtracting from 1 keeps u1 in (0, 1], so Math.Log never sees zero.
             double u1 = 1.0 - _random.NextDouble();
