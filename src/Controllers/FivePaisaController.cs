@@ -25,8 +25,7 @@ namespace MktProApi.Controllers
         [HttpGet("login")]
         public IActionResult Login()
         {
-            var url = _service.GetLoginUrl();
-            return Redirect(url);
+            return Redirect(_service.GetLoginUrl());
         }
 
         // 🔁 Step 2: Callback from 5paisa
@@ -60,8 +59,7 @@ namespace MktProApi.Controllers
         {
             try
             {
-                var result = await _service.GetHistoricalData(scriptCode, exchange, timeframe, fromDate, toDate);
-                return Ok(result);
+                return Ok(await _service.GetHistoricalData(scriptCode, exchange, timeframe, fromDate, toDate));
             }
             catch (Exception ex)
             {
@@ -120,8 +118,7 @@ namespace MktProApi.Controllers
                     RefreshRate = "H"
                 };
 
-                var response = await _service.GetMarketFeed(orderInfo);
-                return Ok(response);
+                return Ok(await _service.GetMarketFeed(orderInfo));
             }
             catch (Exception ex)
             {

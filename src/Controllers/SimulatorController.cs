@@ -18,8 +18,7 @@ namespace MktProApi.Controllers
         [HttpGet("nifty50")]
         public IActionResult GetNifty50()
         {
-            var data = _service.GetNifty50Candles();
-            return Ok(data);
+            return Ok(_service.GetNifty50Candles());
         }
     }
 }

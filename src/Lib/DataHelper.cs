@@ -11,8 +11,7 @@ namespace MktProApi.Lib
                 throw new FormatException("Invalid date format");
 
             long ms = long.Parse(match.Groups[1].Value);
-            var result = DateTimeOffset.FromUnixTimeMilliseconds(ms).UtcDateTime;
-            return result;
+            return DateTimeOffset.FromUnixTimeMilliseconds(ms).UtcDateTime;
         }
     }
 }

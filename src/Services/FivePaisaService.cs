@@ -201,8 +201,7 @@ namespace MktProApi.Services
             response.EnsureSuccessStatusCode();
 
             // Parse response
-            var result = await response.Content.ReadFromJsonAsync<OrderResponse<PlaceOrderResponse>>();
-            return result;
+            return await response.Content.ReadFromJsonAsync<OrderResponse<PlaceOrderResponse>>();
         }
 
         public async Task<OrderResponse<ModificationOrderResponse>> ModifyOrderAsync(ModifyOrderDto order)
@@ -249,8 +248,7 @@ namespace MktProApi.Services
         var response = await _httpClient.SendAsync(request);
         response.EnsureSuccessStatusCode();
 
-        var result = await response.Content.ReadFromJsonAsync<OrderResponse<ModificationOrderResponse>>();
-        return result;
+        return await response.Content.ReadFromJsonAsync<OrderResponse<ModificationOrderResponse>>();
     }
 
         public async Task<OrderResponse<CancelOrderResponse>> CancelOrderAsync(CancelOrderDto order)
@@ -302,8 +300,7 @@ namespace MktProApi.Services
             var response = await _httpClient.SendAsync(request);
             response.EnsureSuccessStatusCode();
 
-            var result = await response.Content.ReadFromJsonAsync<OrderResponse<CancelOrderResponse>>();
-            return result;
+            return await response.Content.ReadFromJsonAsync<OrderResponse<CancelOrderResponse>>();
         }
 
         public async Task<string> DownloadScripMasterCsv(string segment)
@@ -323,8 +320,7 @@ namespace MktProApi.Services
             var response = await _httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
             response.EnsureSuccessStatusCode();
 
-            var csvContent = await response.Content.ReadAsStringAsync();
-            return csvContent;
+            return await response.Content.ReadAsStringAsync();
         }
 
     /// <summary>

@@ -78,8 +78,7 @@ namespace MktProApi.Services
             // Subtracting from 1 keeps u1 in (0, 1], so Math.Log never sees zero.
             double u1 = 1.0 - _random.NextDouble();
             double u2 = 1.0 - _random.NextDouble();
-            double normal = Math.Sqrt(-2.0 * Math.Log(u1)) * Math.Sin(2.0 * Math.PI * u2);
-            return normal;
+            return Math.Sqrt(-2.0 * Math.Log(u1)) * Math.Sin(2.0 * Math.PI * u2);
         }
     }
 }
